@@ -147,6 +147,18 @@ namespace YXChessGateway.Tests
         }
 
         [Fact]
+        public void StopEndsAnInfiniteSearch()
+        {
+            Run engine = new Run(Engine);
+            engine.Gateway.PositionStartPos("");
+            engine.Gateway.Infinite();
+            engine.Until("info");
+            engine.Gateway.Stop();
+            engine.Until("bestmove");
+            engine.Gateway.Close();
+        }
+
+        [Fact]
         public void IsreadyIsAnsweredAndNewGameIsSent()
         {
             Run engine = new Run(Engine);

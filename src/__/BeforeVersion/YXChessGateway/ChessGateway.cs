@@ -245,7 +245,7 @@ namespace YXChessGateway
         /// </summary>
         public void Stop()
         {
-            Send("go stop");
+            Send("stop");
         }
 
         /// <summary>
