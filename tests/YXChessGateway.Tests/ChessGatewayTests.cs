@@ -88,7 +88,7 @@ namespace YXChessGateway.Tests
         public void SettingSendsASetoptionLineForEachOptionSet()
         {
             Assert.Equal(new[] { "ucci", "setoption newgame", "setoption batch true", "setoption usebook true",
-                "setoption selectivity large", "setoption style risky", "setoption loadbook", "setoption hashsize 512", "end" },
+                "setoption selectivity large", "setoption style risky", "setoption loadbook", "setoption usemillisec true", "setoption hashsize 512", "end" },
                 Echo(new SettingOption(), g => { }));
             Assert.Equal(new[] { "ucci", "end" }, Echo(NothingSet, g => { }));
         }

@@ -97,6 +97,11 @@ namespace YXChessGateway
                 this.Send("setoption loadbook");
             }
 
+            if (option.UseMillisec)
+            {
+                this.Send("setoption usemillisec true");
+            }
+
             if (option.Hashsize > 0)
             {
                 this.Send("setoption hashsize " + option.Hashsize);
