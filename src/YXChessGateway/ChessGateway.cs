@@ -51,7 +51,7 @@ namespace YXChessGateway
         {
             _option = option;
 
-            chessApp.SynchronizingObject = (System.ComponentModel.ISynchronizeInvoke)option.Parent;
+            chessApp.SynchronizingObject = option.Parent;
             chessApp.StartInfo.FileName = _enginePath;
             chessApp.EnableRaisingEvents = true;
             chessApp.StartInfo.CreateNoWindow = true;
