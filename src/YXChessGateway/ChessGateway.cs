@@ -205,10 +205,10 @@ namespace YXChessGateway
         /// <summary>
         /// 指定轮到走棋的一方禁走着法。
         /// </summary>
-        /// <param name="fen"></param>
-        public void Banmoves(string fen)
+        /// <param name="moves"></param>
+        public void Banmoves(string moves)
         {
-            Send("banmoves " + fen);
+            Send("banmoves " + moves);
         }
 
         /// <summary>
